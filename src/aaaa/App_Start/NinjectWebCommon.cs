@@ -1,3 +1,5 @@
+[assembly: System.Web.PreApplicationStartMethod(typeof(aaaa.App_Start.NinjectWebCommon), "Start")]
+
 namespace aaaa.App_Start
 {
     using System;

@@ -88,7 +88,7 @@ namespace aaaa.Controllers
             {
                 return RedirectToAction("unsuccessful");
             }
-            file.SaveAs(Server.MapPath("~\\Images\\" + t));
+            file.SaveAs(Server.MapPath("~/Images/" + t));
             s.picture = t;
 
             inter.save(s);

@@ -1,0 +1,7 @@
+namespace aaaa.Models
+{
+    public interface Interface1
+    {
+        void save(custom s);
+    }
+}
