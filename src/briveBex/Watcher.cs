@@ -158,7 +158,7 @@ namespace briveBex
                             {
                                 var thingComp = pawn.AllComps.Where(x => x != null && compGuest_Hospitality.IsAssignableFrom(x.GetType())).FirstOrDefault();
 
-                                if (thingComp != null && backupAreaDictionary.ContainsKey(pawn.thingIDNumber) && !backupTickDictionary.ContainsKey(pawn.thingIDNumber))
+                                if (thingComp != null && backupAreaDictionary.ContainsKey(pawn.thingIDNumber))
                                 {
                                     var area = map.areaManager.AllAreas.Where(x => x != null && x.ID == backupAreaDictionary[pawn.thingIDNumber]).FirstOrDefault();
 
