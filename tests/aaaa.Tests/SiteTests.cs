@@ -85,9 +85,9 @@ namespace aaaa.Tests
         [Fact]
         public void EveryPageRendersItsView()
         {
-            foreach (string page in new[] { "", "Index", "Login", "signup", "last", "unsuccessful", "options", "high_class", "medium_class", "low_class", "info", "id" })
+            foreach (string page in new[] { "/", "/Home/Index", "/Home/Login", "/Home/signup", "/Home/last", "/Home/unsuccessful", "/Home/options", "/Home/high_class", "/Home/medium_class", "/Home/low_class", "/Home/info", "/Home/id" })
             {
-                var response = client.GetAsync("/Home/" + page).Result;
+                var response = client.GetAsync(page).Result;
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Contains("<h1>", response.Content.ReadAsStringAsync().Result);
             }
