@@ -64,6 +64,17 @@ namespace aaaa.Tests
             return client.PostAsync("/Home/Add", form).Result;
         }
 
+        private void SignUpWithoutKeepingThePicture(string username)
+        {
+            SignUp(username, username + ".png", Png);
+            File.Delete(Picture(username + ".png"));
+        }
+
+        private static string Picture(string fileName)
+        {
+            return Path.Combine(Site.Root, "src/aaaa/Images", fileName);
+        }
+
         private static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
 
         private static string NewName()
@@ -98,7 +109,7 @@ namespace aaaa.Tests
         {
             string name = NewName();
             Assert.Equal("/", Location(SignUp(name, name + ".png", Png)));
-            string picture = Path.Combine(Site.Root, "src/aaaa/Images", name + ".png");
+            string picture = Picture(name + ".png");
             Assert.Equal(Png, File.ReadAllBytes(picture));
             File.Delete(picture);
             Assert.Equal("true", CheckUser(name));
@@ -109,7 +120,7 @@ namespace aaaa.Tests
         {
             string name = NewName();
             Assert.Equal("/Home/unsuccessful", Location(SignUp(name, name + ".txt", new byte[] { 65 })));
-            Assert.False(File.Exists(Path.Combine(Site.Root, "src/aaaa/Images", name + ".txt")));
+            Assert.False(File.Exists(Picture(name + ".txt")));
             Assert.Equal("false", CheckUser(name));
         }
 
@@ -117,8 +128,7 @@ namespace aaaa.Tests
         public void LoginGoesToOptionsOnlyWithTheStoredPassword()
         {
             string name = NewName();
-            SignUp(name, name + ".png", Png);
-            File.Delete(Path.Combine(Site.Root, "src/aaaa/Images", name + ".png"));
+            SignUpWithoutKeepingThePicture(name);
             Func<string, string> login = password => Location(client.PostAsync("/Home/loogin", new FormUrlEncodedContent(new[]
             {
                 new System.Collections.Generic.KeyValuePair<string, string>("username", name),
@@ -138,8 +148,7 @@ namespace aaaa.Tests
         public void DeleteShowsTheUserAndAnswers404ForAnUnknownId()
         {
             string name = NewName();
-            SignUp(name, name + ".png", Png);
-            File.Delete(Path.Combine(Site.Root, "src/aaaa/Images", name + ".png"));
+            SignUpWithoutKeepingThePicture(name);
             string id = Process.Start(new ProcessStartInfo("sqlite3", Site.Db + " \"SELECT max(Id) FROM customs\"") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd().Trim();
             string page = client.GetStringAsync("/Home/delete/" + id).Result;
             Assert.Contains("Username: " + name, page);
