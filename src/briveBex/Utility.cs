@@ -199,10 +199,10 @@ namespace briveBex
         {
             if (pawn is not null && pawn.interactions is not null)
             {
-                FieldInfo f_lastInteractionTim = AccessTools.Field(typeof(Pawn_InteractionsTracker), "lastInteractionTim");
-                if (f_lastInteractionTim is not null)
+                FieldInfo f_lastInteractionTime = AccessTools.Field(typeof(Pawn_InteractionsTracker), "lastInteractionTime");
+                if (f_lastInteractionTime is not null)
                 {
-                    f_lastInteractionTim.SetValue(pawn.interactions, Find.TickManager.TicksGame);
+                    f_lastInteractionTime.SetValue(pawn.interactions, Find.TickManager.TicksGame);
                 }
                 else { }
             }

@@ -142,7 +142,7 @@ namespace RimWorld
 
     public class Pawn_InteractionsTracker
     {
-        private int lastInteractionTim = -1;
+        private int lastInteractionTime = -1;
     }
 
     public class PriorityWork
