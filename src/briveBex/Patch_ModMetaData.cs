@@ -26,8 +26,8 @@ namespace briveBex
                 string texture2DName = null;
                 // The cycle length is keepSec * numberOfFrames + keepLastFrameSec, which is 0.08 *
                 // 57 + 0 = 4.56 seconds.
-                float checkRemander = (Time.time - startTime) % (keepSec * numberOfFrames + keepLastFrameSec);
-                if (checkRemander >= keepSec * numberOfFrames)
+                float checkRemainder = (Time.time - startTime) % (keepSec * numberOfFrames + keepLastFrameSec);
+                if (checkRemainder >= keepSec * numberOfFrames)
                 {
                     texture2DName = numberOfFrames.ToString("D3");
                 }
@@ -35,7 +35,7 @@ namespace briveBex
                 {
                     // Frames are numbered from 1. For example, a remainder of 1.0 gives 1.0 / 0.08
                     // + 1 = 13.5, which becomes "013".
-                    texture2DName = ((int)(checkRemander / keepSec + 1)).ToString("D3");
+                    texture2DName = ((int)(checkRemainder / keepSec + 1)).ToString("D3");
                 }
                 __result = ContentFinder<Texture2D>.Get("thumbnail/AAAAthumbnail" + texture2DName, true);
             }

@@ -176,7 +176,7 @@ namespace briveBex
                                     // The guest is woken only when Awake reported asleep without
                                     // throwing; when Awake throws, AwakeSafe reports awake and
                                     // sets the flag, and the guest is left as is.
-                                    if (guest.health is not null && guest.health.capacities is not null && !AwakeSafe(guest, out bool noNullPointerException) && !noNullPointerException)//If there is no value, Awake method may cause NullPointerException. So if it happens, do not excute WakeUp method.
+                                    if (guest.health is not null && guest.health.capacities is not null && !AwakeSafe(guest, out bool threwException) && !threwException)//If there is no value, Awake method may cause NullPointerException. So if it happens, do not excute WakeUp method.
                                     {
                                         RestUtility.WakeUp(guest);
                                     }
@@ -480,24 +480,24 @@ namespace briveBex
         /// <summary>
         /// The out flag is true only when Awake threw; the return value is then true as well.
         /// </summary>
-        public static bool AwakeSafe(this Pawn pawn, out bool noNullPointerException)
+        public static bool AwakeSafe(this Pawn pawn, out bool threwException)
         {
             try
             {
                 if (pawn.Awake())
                 {
-                    noNullPointerException = false;
+                    threwException = false;
                     return true;
                 }
             }
             catch (Exception ex)
             {
                 Log.Warning(pawn + " threw exception in RestUtility.Awake " + pawn.def.defName + ": " + ex.ToString());
-                noNullPointerException = true;
+                threwException = true;
                 return true;
             }
 
-            noNullPointerException = false;
+            threwException = false;
             return false;
         }
         #endregion

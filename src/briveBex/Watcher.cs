@@ -76,26 +76,26 @@ namespace briveBex
                 {
                     // The first sample for a map only records the rating. A map seen for the first
                     // time therefore never triggers a change on that sample.
-                    if (!storyDangersCash.ContainsKey(map.uniqueID))
+                    if (!storyDangersCache.ContainsKey(map.uniqueID))
                     {
-                        storyDangersCash[map.uniqueID] = map.dangerWatcher.DangerRating;
+                        storyDangersCache[map.uniqueID] = map.dangerWatcher.DangerRating;
                     }
                     else
                     {
                         // StoryDanger is compared through its enum order, so ">= threshold" means
                         // this level or any higher one.
-                        if (map.dangerWatcher.DangerRating >= Utility.GetThreshold(map) && storyDangersCash[map.uniqueID] < Utility.GetThreshold(map))
+                        if (map.dangerWatcher.DangerRating >= Utility.GetThreshold(map) && storyDangersCache[map.uniqueID] < Utility.GetThreshold(map))
                         {
                             AllowedAreaChangeDangerMode(map);
                         }
-                        else if (map.dangerWatcher.DangerRating < Utility.GetThreshold(map) && storyDangersCash[map.uniqueID] >= Utility.GetThreshold(map))
+                        else if (map.dangerWatcher.DangerRating < Utility.GetThreshold(map) && storyDangersCache[map.uniqueID] >= Utility.GetThreshold(map))
                         {
                             AllowedAreaChangeNormalMode(map);
                         }
 
                         // The stored rating must be updated after the comparison. Updating it
                         // before would hide the crossing.
-                        storyDangersCash[map.uniqueID] = map.dangerWatcher.DangerRating;
+                        storyDangersCache[map.uniqueID] = map.dangerWatcher.DangerRating;
                     }
                 }
 
@@ -328,16 +328,16 @@ namespace briveBex
         /// </summary>
         public override void FinalizeInit()
         {
-            if (storyDangersCash == null)
+            if (storyDangersCache == null)
             {
-                storyDangersCash = new Dictionary<int, StoryDanger>();
+                storyDangersCache = new Dictionary<int, StoryDanger>();
             }
 
             foreach (var map in Find.Maps.Where(x => x != null && x.dangerWatcher != null))
             {
-                if (!storyDangersCash.ContainsKey(map.uniqueID))
+                if (!storyDangersCache.ContainsKey(map.uniqueID))
                 {
-                    storyDangersCash[map.uniqueID] = map.dangerWatcher.DangerRating;
+                    storyDangersCache[map.uniqueID] = map.dangerWatcher.DangerRating;
                 }
             }
         }
@@ -621,13 +621,13 @@ namespace briveBex
         /// </summary>
         public override void ExposeData()
         {
-            Scribe_Collections.Look(ref backupAreaDictionary, "backupAreaDictionary", LookMode.Value, LookMode.Value, ref keys, ref values, true, false, false);
-            Scribe_Collections.Look(ref backupTickDictionary, "backupTickDictionary", LookMode.Value, LookMode.Value, ref keys2, ref values2, true, false, false);
-            Scribe_Collections.Look(ref storyDangersCash, "storyDangersCash", LookMode.Value, LookMode.Value, ref keys3, ref values3, true, false, false);
-            Scribe_Collections.Look(ref evacuatingDictionary, "evacuatingDictionary", LookMode.Value, LookMode.Value, ref keys4, ref values4, true, false, false);
-            Scribe_Collections.Look(ref highSensitivityDictionary, "highSensitivityDictionary", LookMode.Value, LookMode.Value, ref keys5, ref values5, true, false, false);
-            Scribe_Collections.Look(ref mechanoidClusterDictionary, "mechanoidClusterDictionary", LookMode.Value, LookMode.Value, ref keys6, ref values6, true, false, false);
-            Scribe_Collections.Look(ref hiveDictionary, "hiveDictionar", LookMode.Value, LookMode.Value, ref keys7, ref values7, true, false, false);
+            Scribe_Collections.Look(ref backupAreaDictionary, "backupAreaDictionary", LookMode.Value, LookMode.Value, ref backupAreaKeys, ref backupAreaValues, true, false, false);
+            Scribe_Collections.Look(ref backupTickDictionary, "backupTickDictionary", LookMode.Value, LookMode.Value, ref backupTickKeys, ref backupTickValues, true, false, false);
+            Scribe_Collections.Look(ref storyDangersCache, "storyDangersCash", LookMode.Value, LookMode.Value, ref storyDangersKeys, ref storyDangersValues, true, false, false);
+            Scribe_Collections.Look(ref evacuatingDictionary, "evacuatingDictionary", LookMode.Value, LookMode.Value, ref evacuatingKeys, ref evacuatingValues, true, false, false);
+            Scribe_Collections.Look(ref highSensitivityDictionary, "highSensitivityDictionary", LookMode.Value, LookMode.Value, ref highSensitivityKeys, ref highSensitivityValues, true, false, false);
+            Scribe_Collections.Look(ref mechanoidClusterDictionary, "mechanoidClusterDictionary", LookMode.Value, LookMode.Value, ref mechanoidClusterKeys, ref mechanoidClusterValues, true, false, false);
+            Scribe_Collections.Look(ref hiveDictionary, "hiveDictionar", LookMode.Value, LookMode.Value, ref hiveKeys, ref hiveValues, true, false, false);
         }
 
         /// <summary>
@@ -636,7 +636,7 @@ namespace briveBex
         /// </summary>
         internal static Dictionary<int, int> backupAreaDictionary = new Dictionary<int, int>();
         internal static Dictionary<int, int> backupTickDictionary = new Dictionary<int, int>();
-        internal static Dictionary<int, StoryDanger> storyDangersCash = new Dictionary<int, StoryDanger>();
+        internal static Dictionary<int, StoryDanger> storyDangersCache = new Dictionary<int, StoryDanger>();
         internal static Dictionary<int, bool> evacuatingDictionary = new Dictionary<int, bool>();
         internal static Dictionary<int, bool> highSensitivityDictionary = new Dictionary<int, bool>();
         internal static Dictionary<int, bool> mechanoidClusterDictionary = new Dictionary<int, bool>();
@@ -650,19 +650,19 @@ namespace briveBex
         internal static Type compGuest_Hospitality = null;
         internal static Func<Map, IEnumerable<Pawn>> FuncGetAllGuests = null;
 
-        private List<int> keys = null;
-        private List<int> values = null;
-        private List<int> keys2 = null;
-        private List<int> values2 = null;
-        private List<int> keys3 = null;
-        private List<StoryDanger> values3 = null;
-        private List<int> keys4 = null;
-        private List<bool> values4 = null;
-        private List<int> keys5 = null;
-        private List<bool> values5 = null;
-        private List<int> keys6 = null;
-        private List<bool> values6 = null;
-        private List<int> keys7 = null;
-        private List<bool> values7 = null;
+        private List<int> backupAreaKeys = null;
+        private List<int> backupAreaValues = null;
+        private List<int> backupTickKeys = null;
+        private List<int> backupTickValues = null;
+        private List<int> storyDangersKeys = null;
+        private List<StoryDanger> storyDangersValues = null;
+        private List<int> evacuatingKeys = null;
+        private List<bool> evacuatingValues = null;
+        private List<int> highSensitivityKeys = null;
+        private List<bool> highSensitivityValues = null;
+        private List<int> mechanoidClusterKeys = null;
+        private List<bool> mechanoidClusterValues = null;
+        private List<int> hiveKeys = null;
+        private List<bool> hiveValues = null;
     }
 }

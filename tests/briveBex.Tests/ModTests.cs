@@ -167,7 +167,7 @@ namespace briveBex.Tests
             Assert.True(Watcher.mechanoidClusterDictionary[map.uniqueID]);
         }
 
-        static string State() => string.Join(";", new IDictionary[] { Watcher.backupAreaDictionary, Watcher.backupTickDictionary, Watcher.storyDangersCash, Watcher.evacuatingDictionary, Watcher.highSensitivityDictionary, Watcher.mechanoidClusterDictionary, Watcher.hiveDictionary }
+        static string State() => string.Join(";", new IDictionary[] { Watcher.backupAreaDictionary, Watcher.backupTickDictionary, Watcher.storyDangersCache, Watcher.evacuatingDictionary, Watcher.highSensitivityDictionary, Watcher.mechanoidClusterDictionary, Watcher.hiveDictionary }
             .Select(d => string.Join(",", d.Keys.Cast<object>().Zip(d.Values.Cast<object>(), (k, v) => k + "=" + v))));
 
         [Theory]
