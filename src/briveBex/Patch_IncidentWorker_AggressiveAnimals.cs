@@ -18,9 +18,8 @@ namespace briveBex
             if (__result == true)
             {
                 // Only incidents aimed at a map are handled. Other targets are ignored.
-                if (parms.target as Map != null)
+                if (parms.target is Map map)
                 {
-                    Map map = parms.target as Map;
                     // Sets the map's sensitivity flag and moves pawns to the safe zones, but only
                     // after the incident actually fired.
                     if (Watcher.highSensitivityDictionary == null) { Watcher.highSensitivityDictionary = new Dictionary<int, bool>(); }
