@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -67,12 +69,12 @@ namespace aaaa.Tests
         private void SignUpWithoutKeepingThePicture(string username)
         {
             SignUp(username, username + ".png", Png);
-            File.Delete(Picture(username + ".png"));
+            File.Delete(Pictures(username + ".png").Single());
         }
 
-        private static string Picture(string fileName)
+        private static string[] Pictures(string fileName)
         {
-            return Path.Combine(Site.Root, "src/aaaa/Images", fileName);
+            return Directory.GetFiles(Path.Combine(Site.Root, "src/aaaa/Images"), "*_" + fileName);
         }
 
         private static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
@@ -80,6 +82,20 @@ namespace aaaa.Tests
         private static string NewName()
         {
             return "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        }
+
+        private string Login(string username, string password)
+        {
+            return Location(client.PostAsync("/Home/loogin", new FormUrlEncodedContent(new[]
+            {
+                new KeyValuePair<string, string>("username", username),
+                new KeyValuePair<string, string>("password", password),
+            })).Result);
+        }
+
+        private static string Sql(string query)
+        {
+            return Process.Start(new ProcessStartInfo("sqlite3", Site.Db + " \"" + query + "\"") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd().Trim();
         }
 
         private string CheckUser(string username)
@@ -94,9 +110,17 @@ namespace aaaa.Tests
         }
 
         [Fact]
-        public void EveryPageRendersItsView()
+        public void EveryPageRendersItsViewAndMemberPagesOnlyAfterLogin()
         {
-            foreach (string page in new[] { "/", "/Home/Index", "/Home/Login", "/Home/signup", "/Home/last", "/Home/unsuccessful", "/Home/options", "/Home/high_class", "/Home/medium_class", "/Home/low_class", "/Home/info", "/Home/id" })
+            string[] memberPages = { "/Home/options", "/Home/high_class", "/Home/medium_class", "/Home/low_class", "/Home/id" };
+            foreach (string page in memberPages)
+            {
+                Assert.StartsWith("/Home/Login", Location(client.GetAsync(page).Result));
+            }
+            string name = NewName();
+            SignUpWithoutKeepingThePicture(name);
+            Login(name, "secret");
+            foreach (string page in new[] { "/", "/Home/Index", "/Home/Login", "/Home/signup", "/Home/last", "/Home/unsuccessful", "/Home/info" }.Concat(memberPages))
             {
                 var response = client.GetAsync(page).Result;
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -107,11 +131,12 @@ namespace aaaa.Tests
         [Fact]
         public void SignUpWithAnImageStoresTheUserAndThePicture()
         {
-            string name = NewName();
+            string name = NewName(), other = NewName();
             Assert.Equal("/", Location(SignUp(name, name + ".png", Png)));
-            string picture = Picture(name + ".png");
-            Assert.Equal(Png, File.ReadAllBytes(picture));
-            File.Delete(picture);
+            Assert.Equal("/", Location(SignUp(other, name + ".png", Png.Concat(new byte[] { 1 }).ToArray())));
+            string[] pictures = Pictures(name + ".png");
+            Assert.Equal(new[] { 8, 9 }, pictures.Select(p => File.ReadAllBytes(p).Length).OrderBy(n => n));
+            Array.ForEach(pictures, File.Delete);
             Assert.Equal("true", CheckUser(name));
         }
 
@@ -120,7 +145,7 @@ namespace aaaa.Tests
         {
             string name = NewName();
             Assert.Equal("/Home/unsuccessful", Location(SignUp(name, name + ".txt", new byte[] { 65 })));
-            Assert.False(File.Exists(Picture(name + ".txt")));
+            Assert.Empty(Pictures(name + ".txt"));
             Assert.Equal("false", CheckUser(name));
         }
 
@@ -129,13 +154,9 @@ namespace aaaa.Tests
         {
             string name = NewName();
             SignUpWithoutKeepingThePicture(name);
-            Func<string, string> login = password => Location(client.PostAsync("/Home/loogin", new FormUrlEncodedContent(new[]
-            {
-                new System.Collections.Generic.KeyValuePair<string, string>("username", name),
-                new System.Collections.Generic.KeyValuePair<string, string>("password", password),
-            })).Result);
-            Assert.Equal("/Home/options", login("secret"));
-            Assert.Equal("/", login("wrong"));
+            Assert.NotEqual("secret", Sql("SELECT password FROM customs ORDER BY Id DESC LIMIT 1"));
+            Assert.Equal("/Home/options", Login(name, "secret"));
+            Assert.Equal("/", Login(name, "wrong"));
         }
 
         [Fact]
@@ -149,7 +170,7 @@ namespace aaaa.Tests
         {
             string name = NewName();
             SignUpWithoutKeepingThePicture(name);
-            string id = Process.Start(new ProcessStartInfo("sqlite3", Site.Db + " \"SELECT max(Id) FROM customs\"") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd().Trim();
+            string id = Sql("SELECT max(Id) FROM customs");
             string page = client.GetStringAsync("/Home/delete/" + id).Result;
             Assert.Contains("Username: " + name, page);
             Assert.Contains("Room: 2", page);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Drawing.Imaging;
 using System.Web; 
 using System.Web.Mvc;
+using System.Web.Security;
 using Ninject;
 namespace aaaa.Controllers
 {
@@ -51,22 +52,26 @@ namespace aaaa.Controllers
                         select new { m.username, m.password };
             foreach (var n in query)
             {
-                if (n.username.Equals(name) && n.password.Equals(pass))
+                if (n.username.Equals(name) && System.Web.Helpers.Crypto.VerifyHashedPassword(n.password, pass))
                 {
+                    FormsAuthentication.SetAuthCookie(name, false);
                     return RedirectToAction("options");
                 }
             }
             return RedirectToAction("index");
         }
 
+        [Authorize]
         public ViewResult options()
         {
             return View();
         }
+        [Authorize]
         public ViewResult high_class()
         {
             return View();
         }
+        [Authorize]
         public ViewResult medium_class()
         {
             return View();
@@ -75,6 +80,7 @@ namespace aaaa.Controllers
         {
             return View();
         }
+        [Authorize]
         public ViewResult id()
         {
             return View();
@@ -88,8 +94,10 @@ namespace aaaa.Controllers
             {
                 return RedirectToAction("unsuccessful");
             }
+            t = Guid.NewGuid().ToString("N") + "_" + t;
             file.SaveAs(Server.MapPath("~/Images/" + t));
             s.picture = t;
+            s.password = System.Web.Helpers.Crypto.HashPassword(s.password);
 
             inter.save(s);
             return RedirectToAction("Index");
@@ -97,21 +105,24 @@ namespace aaaa.Controllers
         }
         public JsonResult checkuser()
         {
-            Database1Entities3 c1 = new Database1Entities3();
-            try
+            using (Database1Entities3 c1 = new Database1Entities3())
             {
-                string Name = Request["username"];
-                var k = c1.customs.First(x => x.username.Equals(Name));
-                return Json(true, JsonRequestBehavior.AllowGet);
+                try
+                {
+                    string Name = Request["username"];
+                    var k = c1.customs.First(x => x.username.Equals(Name));
+                    return Json(true, JsonRequestBehavior.AllowGet);
                     
-            }
-            catch
-            {
-                return Json(false, JsonRequestBehavior.AllowGet);
+                }
+                catch (InvalidOperationException)
+                {
+                    return Json(false, JsonRequestBehavior.AllowGet);
 
+                }
             }
         }
 
+        [Authorize]
         public ViewResult low_class()
         {
             return View();
