@@ -38,12 +38,11 @@ namespace briveBex
                 else
                 {
                     // The safe zone is the first Area_Allowed whose label is the current zone's
-                    // label followed by the suffix at the end, case-insensitive. The current label
-                    // is inserted unescaped, so regex characters in it act as pattern syntax; a
-                    // label "Home" with default suffix gives the pattern "Home#safe$", which also
-                    // matches "MyHome#safe".
+                    // label followed by the suffix, case-insensitive. The current label is escaped
+                    // and anchored, so a label "Home" with default suffix gives the pattern
+                    // "^Home#safe$", which does not match "MyHome#safe".
                     Area_Allowed i = map.areaManager.AllAreas// Area
-                        .Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, area_AllowedBefore.Label + GetSuffix, RegexOptions.IgnoreCase | RegexOptions.ECMAScript))
+                        .Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, "^" + Regex.Escape(area_AllowedBefore.Label) + GetSuffix, RegexOptions.IgnoreCase | RegexOptions.ECMAScript))
                         .Cast<Area_Allowed>()
                         .FirstOrDefault();
 
@@ -124,7 +123,7 @@ namespace briveBex
                             else
                             {
                                 Area_Allowed i = map.areaManager.AllAreas
-                                    .Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, area_AllowedBefore.Label + GetSuffix, RegexOptions.IgnoreCase | RegexOptions.ECMAScript))
+                                    .Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, "^" + Regex.Escape(area_AllowedBefore.Label) + GetSuffix, RegexOptions.IgnoreCase | RegexOptions.ECMAScript))
                                     .Cast<Area_Allowed>()
                                     .FirstOrDefault();
 
@@ -360,8 +359,7 @@ namespace briveBex
         }
 
         /// <summary>
-        /// Results are yielded after each comp, and the list keeps growing, so things from earlier
-        /// comps are yielded again for every later comp.
+        /// Things from every holder comp are collected first, then yielded once.
         /// </summary>
         private static IEnumerable<T> GetCorrectNestedThingsGateB<T>(ThingWithComps thingWithCompsWithIThingHolder, Func<T, bool> conditionGetter = null, bool isRootOnly = false, bool distinct = true) where T : Thing
         {
@@ -372,20 +370,20 @@ namespace briveBex
                 foreach (ThingComp comp in thingWithCompsWithIThingHolder.AllComps.Where(x => x is IThingHolder))
                 {
                     GetCorrectNestedThingsImpl(comp as IThingHolder, things, conditionGetter, isRootOnly);
-
-                    if (things.Any())
-                    {
-                        IEnumerable<T> r;
-                        if (distinct) r = things.Distinct();
-                        else r = things;
-
-                        foreach (T thing in r)
-                        {
-                            yield return thing;
-                        }
-                    }
-                    else { }
                 }
+
+                if (things.Any())
+                {
+                    IEnumerable<T> r;
+                    if (distinct) r = things.Distinct();
+                    else r = things;
+
+                    foreach (T thing in r)
+                    {
+                        yield return thing;
+                    }
+                }
+                else { }
 
                 yield break;
             }

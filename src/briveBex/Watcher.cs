@@ -24,6 +24,14 @@ namespace briveBex
     {
         public Watcher(Game game)
         {
+            // Each game starts from empty records; a loaded game then fills them in ExposeData.
+            backupAreaDictionary = new Dictionary<int, int>();
+            backupTickDictionary = new Dictionary<int, int>();
+            storyDangersCache = new Dictionary<int, StoryDanger>();
+            evacuatingDictionary = new Dictionary<int, bool>();
+            highSensitivityDictionary = new Dictionary<int, bool>();
+            mechanoidClusterDictionary = new Dictionary<int, bool>();
+            hiveDictionary = new Dictionary<int, bool>();
         }
 
         /// <summary>
@@ -36,6 +44,17 @@ namespace briveBex
 
             Patch_DropPodIncoming.mechanoidClusterArrivalTick = -1;
             Patch_TunnelHiveSpawner.hiveSpawnTick = -1;
+
+            // A save without the backup records loads them as null, and every tick reads them.
+            if (backupAreaDictionary == null)
+            {
+                backupAreaDictionary = new Dictionary<int, int>();
+            }
+
+            if (backupTickDictionary == null)
+            {
+                backupTickDictionary = new Dictionary<int, int>();
+            }
 
             // If the mechanoid cluster feature is turned off, any loaded entries are dropped so
             // they cannot act on this session. A null dictionary is replaced first because loading
@@ -368,6 +387,8 @@ namespace briveBex
             {
                 if (pawn != null)
                 {
+                    mapUniqueID = -1;
+
                     if (pawn.MapHeld == null)
                     {
                         if (pawn.SpawnedParentOrMe != null && pawn.SpawnedParentOrMe.Map != null)
@@ -389,10 +410,9 @@ namespace briveBex
                         if (area_AllowedBefore != null)
                         {
                             // The shelter zone is the first allowed area whose label matches the
-                            // current label followed by Utility.GetSuffix, compared
-                            // case-insensitively. The label is used as a regex pattern, so special
-                            // characters in it act as regex syntax.
-                            var area_AllowedAfter = map.areaManager.AllAreas.Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, area_AllowedBefore.Label + Utility.GetSuffix, RegexOptions.ECMAScript | RegexOptions.IgnoreCase)).Cast<Area_Allowed>().FirstOrDefault();
+                            // whole current label followed by Utility.GetSuffix, compared
+                            // case-insensitively. The label is escaped, so it matches literally.
+                            var area_AllowedAfter = map.areaManager.AllAreas.Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, "^" + Regex.Escape(area_AllowedBefore.Label) + Utility.GetSuffix, RegexOptions.ECMAScript | RegexOptions.IgnoreCase)).Cast<Area_Allowed>().FirstOrDefault();
 
                             // Pawns with a pending tick record are skipped. Their stored previous
                             // area is therefore not overwritten by the shelter zone.
@@ -448,7 +468,7 @@ namespace briveBex
 
                                 if (area_AllowedBefore != null)
                                 {
-                                    var area_AllowedAfter = map.areaManager.AllAreas.Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, area_AllowedBefore.Label + Utility.GetSuffix, RegexOptions.ECMAScript | RegexOptions.IgnoreCase)).Cast<Area_Allowed>().FirstOrDefault();
+                                    var area_AllowedAfter = map.areaManager.AllAreas.Where(x => x is Area_Allowed && Regex.IsMatch(x.Label, "^" + Regex.Escape(area_AllowedBefore.Label) + Utility.GetSuffix, RegexOptions.ECMAScript | RegexOptions.IgnoreCase)).Cast<Area_Allowed>().FirstOrDefault();
 
                                     if (area_AllowedAfter != null && !backupTickDictionary.ContainsKey(guest.thingIDNumber))
                                     {
@@ -544,6 +564,8 @@ namespace briveBex
             {
                 if (pawn != null)
                 {
+                    mapUniqueID = -1;
+
                     if (pawn.MapHeld == null)
                     {
                         if (pawn.SpawnedParentOrMe != null && pawn.SpawnedParentOrMe.Map != null)
@@ -631,8 +653,9 @@ namespace briveBex
         }
 
         /// <summary>
-        /// These are static, so they outlive a single game. Their contents come from ExposeData
-        /// when a save loads, and LoadedGame clears the feature dictionaries that are turned off.
+        /// These are static, and the constructor empties them for each game. Their contents come
+        /// from ExposeData when a save loads, and LoadedGame clears the feature dictionaries that
+        /// are turned off.
         /// </summary>
         internal static Dictionary<int, int> backupAreaDictionary = new Dictionary<int, int>();
         internal static Dictionary<int, int> backupTickDictionary = new Dictionary<int, int>();

@@ -165,6 +165,13 @@ namespace briveBex.Tests
             watcher.LoadedGame();
             Assert.Empty(Watcher.hiveDictionary);
             Assert.True(Watcher.mechanoidClusterDictionary[map.uniqueID]);
+            Scribe.saved.Remove("backupTickDictionary");
+            Scribe.mode = LoadSaveMode.LoadingVars;
+            watcher.ExposeData();
+            Scribe.mode = LoadSaveMode.Inactive;
+            watcher.LoadedGame();
+            ModHost.Tick(100);
+            Assert.Empty(Watcher.backupTickDictionary);
         }
 
         static string State() => string.Join(";", new IDictionary[] { Watcher.backupAreaDictionary, Watcher.backupTickDictionary, Watcher.storyDangersCache, Watcher.evacuatingDictionary, Watcher.highSensitivityDictionary, Watcher.mechanoidClusterDictionary, Watcher.hiveDictionary }
@@ -287,6 +294,18 @@ namespace briveBex.Tests
             Setting.suffix = " (safe)";
             SetDanger(StoryDanger.High);
             Assert.Equal("Home (safe)", Zone(near));
+        }
+
+        [Fact]
+        public void ShelterZoneLabelIsTheWholeZoneLabelThenTheSuffix()
+        {
+            map.areaManager.AllAreas.Insert(0, new Area_Allowed { ID = 7, Label = "MyHome#safe" });
+            map.areaManager.AllAreas.Add(new Area_Allowed { ID = 8, Label = "Home (2)" });
+            map.areaManager.AllAreas.Add(new Area_Allowed { ID = 9, Label = "Home (2)#safe" });
+            guest.AllComps.OfType<CompGuest>().Single().GuestArea = ModHost.Zone(map, "Home (2)");
+            Attack(near);
+            Attack(guest);
+            Assert.Equal("Home#safe,Home,Home (2)#safe", Zones);
         }
     }
 }
